@@ -1,0 +1,20 @@
+using com.garvilin.Common.Resource;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace com.garvilin.WeatherTyping.WTEditor.Tests
+{
+    /// <summary>
+    /// Points the resource lookup at the editor's resources, as the program does at start.
+    /// </summary>
+    public static class TestResources
+    {
+        public static System.Resources.ResourceManager Use()
+        {
+            var resources = new System.Resources.ResourceManager("com.garvilin.WeatherTyping.WTEditor.Properties.Resources", typeof(TestResources).Assembly);
+            ResourceManager.Instance.Resources = resources;
+            return resources;
+        }
+    }
+}
