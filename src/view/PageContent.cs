@@ -1,12 +1,9 @@
 using com.garvilin.Common;
 using com.garvilin.Common.UI;
-using com.garvilin.WeatherTyping.WTEditor.Model;
-using com.garvilin.WeatherTyping.WTEditor.ViewModel;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using com.garvilin.Common.Logger;
 
 namespace com.garvilin.WeatherTyping.WTEditor.view
 {

@@ -128,6 +128,8 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
             for (int i = 0; i < InputMethodSource.Language.Count; i++) {
                 LanguageNames.Add(new LanguageName { Name = InputMethodSource.Language[i] });
             }
+            ChangeProperty("InputMethodSource");
+            ChangeProperty("LanguageNames");
 
         }
         private void InitList(SmartListView view)

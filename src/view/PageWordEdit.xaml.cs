@@ -536,6 +536,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 				file.Rename(path);
 
 				PageMain.Instance().Update();
+				WordSource.Path = path;
 				return true;
 			}
 			catch (Exception e)

@@ -457,7 +457,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 
         /// <summary>
         /// Shared by all three lists. It re-evaluates the parent's toolbar operations and this
-        /// page's add and delete commands after any selection change.
+        /// page's edit and delete commands after any selection change.
         /// </summary>
         private void SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -466,13 +466,13 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
                 operation.RaiseCanExecuteChanged();
             }
 
-            WordAddCommand.RaiseCanExecuteChanged();
+            WordEditCommand.RaiseCanExecuteChanged();
             WordDeleteCommand.RaiseCanExecuteChanged();
 
-            IMEAddCommand.RaiseCanExecuteChanged();
+            IMEEditCommand.RaiseCanExecuteChanged();
             IMEDeleteCommand.RaiseCanExecuteChanged();
 
-            KBAddCommand.RaiseCanExecuteChanged();
+            KBEditCommand.RaiseCanExecuteChanged();
             KBDeleteCommand.RaiseCanExecuteChanged();
         }
 

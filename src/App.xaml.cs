@@ -1,0 +1,47 @@
+using System;
+using System.Windows;
+using com.garvilin.Common.Log;
+using com.garvilin.Common.Plugin;
+using com.garvilin.WeatherTyping.model.input;
+using com.garvilin.WeatherTyping.model.word;
+using com.garvilin.WeatherTyping.WTEditor.view;
+using rm = com.garvilin.Common.Resource.ResourceManager;
+
+namespace com.garvilin.WeatherTyping.WTEditor
+{
+    /// <summary>
+    /// Start-up: the config and its language, the plug-ins, the three lists, then the window.
+    /// </summary>
+    public partial class App : Application
+    {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            string error = "ErrorInitApp";
+            try
+            {
+                rm.Instance.Resources = WTEditor.Properties.Resources.ResourceManager;
+                WTEditorConfig.Instance.ApplyCulture();
+                error = "ErrorPlugin";
+                PluginLoader.Load(AppContext.BaseDirectory);
+                error = "ErrorInitApp";
+                WordSourceFactory.Init();
+                InputMethodFactory.Init();
+                InputKeyboardFactory.Init();
+                WTEditor.MainWindow window = new WTEditor.MainWindow();
+                window.Show();
+                if (PluginLoader.Failures.Count > 0)
+                {
+                    window.OnError(rm.Instance.GetString("ErrorPluginLoad"));
+                }
+                window.Navigate(PageMain.Instance());
+            }
+            catch (Exception ex)
+            {
+                LogWriter.Instance.Out("Start-up failed: " + ex, LogWriter.LogLevel.ERROR);
+                MessageBox.Show(rm.Instance.GetString(error), "WTEditor", MessageBoxButton.OK, MessageBoxImage.Error);
+                Shutdown();
+            }
+        }
+    }
+}
