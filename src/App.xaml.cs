@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Windows;
+using com.garvilin.Common.IO;
 using com.garvilin.Common.Log;
 using com.garvilin.Common.Plugin;
 using com.garvilin.WeatherTyping.model.input;
@@ -25,6 +27,11 @@ namespace com.garvilin.WeatherTyping.WTEditor
                 error = "ErrorPlugin";
                 PluginLoader.Load(AppContext.BaseDirectory);
                 error = "ErrorInitApp";
+                // The save dialogs open in these folders, and the summary lists them.
+                foreach (string folder in new[] { "FolderWord", "FolderInputMethod", "FolderInputKeyboard" })
+                {
+                    Directory.CreateDirectory(Path.Combine(PathManager.GetWritePath(), rm.Instance.GetString(folder)));
+                }
                 WordSourceFactory.Init();
                 InputMethodFactory.Init();
                 InputKeyboardFactory.Init();
