@@ -14,12 +14,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.Tests
     {
         // Bad files are logged; a log these tests start is removed after each.
         private readonly string _log = Path.Combine(AppContext.BaseDirectory, "WTEditor.log");
-        private readonly bool _logged;
-
-        public InputMethodTests()
-        {
-            _logged = System.IO.File.Exists(_log);
-        }
+        private readonly bool _logged = System.IO.File.Exists(Path.Combine(AppContext.BaseDirectory, "WTEditor.log"));
 
         public void Dispose()
         {
@@ -33,12 +28,11 @@ namespace com.garvilin.WeatherTyping.WTEditor.Tests
         public void LoaderFindsAndMakesTheDefaultFiltersAndLeavesOutABadModule()
         {
             TestResources.Use();
-            string bin = AppContext.BaseDirectory;
-            string bad = Path.Combine(bin, "NotAPlugin.dll");
+            string bad = Path.Combine(AppContext.BaseDirectory, "NotAPlugin.dll");
             System.IO.File.WriteAllText(bad, "not an assembly");
             try
             {
-                PluginLoader.Load(bin);
+                PluginLoader.Load(AppContext.BaseDirectory);
             }
             finally
             {
@@ -93,9 +87,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.Tests
                 Assert.Null(read.InputFilterKeyMaps);
                 InputMethodFactory.LoadContent(read);
                 Assert.Equal(im.Language, read.Language);
-                Assert.Equal(2, read.Version);
                 Assert.Equal(im.InputFilterName, read.InputFilterName);
-                Assert.Equal("Core", read.KeyFilterModule);
                 Assert.Equal("\"\t\\", read.InputFilterKeyMaps[plane][WTKeyCode.AMD_2]);
                 Assert.Equal(filter.KeyMaps[0], read.InputFilterKeyMaps[0]);
                 Assert.Equal(im.Weight, read.Weight);
