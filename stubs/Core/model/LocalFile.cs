@@ -2,8 +2,10 @@
 // keyboards and input methods: one item a line, a magic first line, a signature last line.
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Text;
 using com.garvilin.Common.IO;
+using com.garvilin.Common.Log;
 using com.garvilin.Common.Resource;
 using com.garvilin.Common.Security;
 
@@ -91,6 +93,34 @@ namespace com.garvilin.WeatherTyping.model
                 throw Corrupt(corruptKey);
             }
             return line.Substring(key.Length + 1);
+        }
+
+        /// <summary>
+        /// Refills <paramref name="list"/> in place with what <paramref name="read"/> makes of each
+        /// file of the folder and extension that the two resource names give, in path order; a
+        /// file that cannot be read is logged and left out.
+        /// </summary>
+        public static void Scan<T>(ObservableCollection<T> list, string folderKey, string extensionKey, Func<string, T> read)
+        {
+            list.Clear();
+            string folder = System.IO.Path.Combine(PathManager.GetWritePath(), ResourceManager.Instance.GetString(folderKey));
+            if (!System.IO.Directory.Exists(folder))
+            {
+                return;
+            }
+            string[] paths = System.IO.Directory.GetFiles(folder, "*." + ResourceManager.Instance.GetString(extensionKey));
+            Array.Sort(paths, StringComparer.Ordinal);
+            foreach (string path in paths)
+            {
+                try
+                {
+                    list.Add(read(path));
+                }
+                catch (Exception e)
+                {
+                    LogWriter.Instance.Out(path + " not read: " + e.Message, LogWriter.LogLevel.ERROR);
+                }
+            }
         }
 
         public static Exception Corrupt(string corruptKey)

@@ -3,11 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using com.garvilin.Common.IO;
-using com.garvilin.Common.Log;
-using com.garvilin.Common.Resource;
 using com.garvilin.WeatherTyping.plugin.input;
 
 namespace com.garvilin.WeatherTyping.model.input
@@ -30,28 +26,12 @@ namespace com.garvilin.WeatherTyping.model.input
         /// </summary>
         public static void Init()
         {
-            InputKeyboards.Clear();
-            ResourceManager rm = ResourceManager.Instance;
-            string folder = System.IO.Path.Combine(PathManager.GetWritePath(), rm.GetString("FolderInputKeyboard"));
-            if (!Directory.Exists(folder))
-            {
-                return;
-            }
-            string[] paths = Directory.GetFiles(folder, "*." + rm.GetString("InputKeyboardExt"));
-            Array.Sort(paths, StringComparer.Ordinal);
-            foreach (string path in paths)
+            LocalFile.Scan(InputKeyboards, "FolderInputKeyboard", "InputKeyboardExt", path =>
             {
                 InputKeyboardLocal keyboard = new InputKeyboardLocal() { Path = path };
-                try
-                {
-                    Read(keyboard, false);
-                    InputKeyboards.Add(keyboard);
-                }
-                catch (Exception e)
-                {
-                    LogWriter.Instance.Out("Keyboard " + path + " not read: " + e.Message, LogWriter.LogLevel.ERROR);
-                }
-            }
+                Read(keyboard, false);
+                return (InputKeyboardImpl)keyboard;
+            });
         }
 
         /// <summary>

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
-using com.garvilin.Common.IO;
-using com.garvilin.Common.Log;
-using com.garvilin.Common.Resource;
 using com.garvilin.Common.Security;
 using com.garvilin.WeatherTyping.plugin.input;
 
@@ -27,25 +24,12 @@ namespace com.garvilin.WeatherTyping.model.input
         /// </summary>
         public static void Init()
         {
-            InputMethods.Clear();
-            string folder = System.IO.Path.Combine(PathManager.GetWritePath(), ResourceManager.Instance.GetString("FolderInputMethod"));
-            if (!System.IO.Directory.Exists(folder))
-            {
-                return;
-            }
-            foreach (string path in System.IO.Directory.GetFiles(folder, "*." + ResourceManager.Instance.GetString("InputMethodExt")).OrderBy(x => x))
+            LocalFile.Scan(InputMethods, "FolderInputMethod", "InputMethodExt", path =>
             {
                 InputMethodLocal im = new InputMethodLocal { Path = path };
-                try
-                {
-                    Read(im, true);
-                    InputMethods.Add(im);
-                }
-                catch (Exception e)
-                {
-                    LogWriter.Instance.Out("Input method " + path + " not read: " + e.Message, LogWriter.LogLevel.ERROR);
-                }
-            }
+                Read(im, true);
+                return (InputMethod)im;
+            });
         }
 
         /// <summary>

@@ -2,10 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
-using com.garvilin.Common.IO;
-using com.garvilin.Common.Log;
-using com.garvilin.Common.Resource;
 using com.garvilin.Common.Security;
 using com.garvilin.Common.UI;
 using com.garvilin.WeatherTyping.model.word.Words;
@@ -28,28 +24,13 @@ namespace com.garvilin.WeatherTyping.model.word
         /// </summary>
         public static void Init()
         {
-            Words.Clear();
-            string folder = System.IO.Path.Combine(PathManager.GetWritePath(), ResourceManager.Instance.GetString("FolderWord"));
-            if (!Directory.Exists(folder))
-            {
-                return;
-            }
-            string[] paths = Directory.GetFiles(folder, "*." + ResourceManager.Instance.GetString("WordExt"));
-            Array.Sort(paths, StringComparer.Ordinal);
             WordSourceFactory factory = new WordSourceFactory();
-            foreach (string path in paths)
+            LocalFile.Scan(Words, "FolderWord", "WordExt", path =>
             {
-                try
-                {
-                    WordSourceLocal source = new WordSourceLocal();
-                    factory.CreateWordSource(path, true, source);
-                    Words.Add(source);
-                }
-                catch (Exception e)
-                {
-                    LogWriter.Instance.Out("Word list " + path + " not read: " + e.Message, LogWriter.LogLevel.ERROR);
-                }
-            }
+                WordSourceLocal source = new WordSourceLocal();
+                factory.CreateWordSource(path, true, source);
+                return (WordSource)source;
+            });
         }
 
         /// <summary>
