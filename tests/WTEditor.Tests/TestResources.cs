@@ -12,7 +12,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.Tests
     {
         public static System.Resources.ResourceManager Use()
         {
-            var resources = new System.Resources.ResourceManager("com.garvilin.WeatherTyping.WTEditor.Properties.Resources", typeof(TestResources).Assembly);
+            var resources = Properties.Resources.ResourceManager;
             ResourceManager.Instance.Resources = resources;
             return resources;
         }
