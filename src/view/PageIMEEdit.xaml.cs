@@ -128,8 +128,6 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
             for (int i = 0; i < InputMethodSource.Language.Count; i++) {
                 LanguageNames.Add(new LanguageName { Name = InputMethodSource.Language[i] });
             }
-            ChangeProperty("InputMethodSource");
-            ChangeProperty("LanguageNames");
 
         }
         private void InitList(SmartListView view)
@@ -181,18 +179,18 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 
             InitKeyFilter(_inputMethodSource.KeyFilterName);
             InitInputFilter(_inputMethodSource.InputFilterName);
-            // The default keyboard is the 106 layout when the editor language is Japanese and the
-            // 101 layout otherwise.
-            if (WTEditorConfig.Instance.Language==ResourceManager.Instance.GetString("PreferenceLanguageJapanese"))
-                _keyboard.SelectedValue = InputKeyboardFactory.Find(KnownSignature.GarvilinSystem, ResourceManager.Instance.GetString("KB106"), 1); // Standard 106
-            else
-                _keyboard.SelectedValue = InputKeyboardFactory.Find(KnownSignature.GarvilinSystem, ResourceManager.Instance.GetString("KB101"), 1); // Standard 101
 
             // Setting up the controls fires change events that mark the page as modified, so the
             // flag is reset before the key map is built.
             SetContentModified(false);
             UpdateMode();
             UpdateKeyboard();
+            // The default keyboard is the 106 layout when the editor language is Japanese and the
+            // 101 layout otherwise.
+            if (WTEditorConfig.Instance.Language==ResourceManager.Instance.GetString("PreferenceLanguageJapanese"))
+                _keyboard.SelectedValue = InputKeyboardFactory.Find(KnownSignature.GarvilinSystem, ResourceManager.Instance.GetString("KB106"), 1); // Standard 106
+            else
+                _keyboard.SelectedValue = InputKeyboardFactory.Find(KnownSignature.GarvilinSystem, ResourceManager.Instance.GetString("KB101"), 1); // Standard 101
             UpdateKeyMap();
 
             _initialized = true;
@@ -574,6 +572,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
             _inputMethodSource.KeyFilterModule = System.IO.Path.GetFileNameWithoutExtension(assemblyInfo.ModuleName);
 
             SetContentModified(true);
+            _keyArray.UpdateInputMethod();
             UpdateKeyMap();
         }
 

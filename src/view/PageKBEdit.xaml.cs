@@ -92,7 +92,6 @@ namespace com.garvilin.WeatherTyping.WTEditor.view {
 					new com.garvilin.WeatherTyping.model.input.InputKeyboardImpl.KeyLine{
 						KeyTops = new System.Collections.ObjectModel.ObservableCollection<com.garvilin.WeatherTyping.model.input.InputKeyboardImpl.KeyTop>()}};
 				UpdateMenu();
-				ChangeProperty("InputKeyboard");
 			} else {
 				Load();
 			}

@@ -113,8 +113,8 @@ namespace com.garvilin.WeatherTyping.WTEditor.view {
 
 		public PageMain() {
 			this.InitializeComponent();
-			Tabs = new ObservableCollection<PageTab>();
 			this.DataContext = this;
+			Tabs = new ObservableCollection<PageTab>();
 			// The summary page is always the first tab and is selected at start.
 			Open(new PageSummary());
 

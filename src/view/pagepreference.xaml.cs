@@ -79,7 +79,6 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
                     Text = selectedItem != null ? selectedItem.Name : "",
                 },
             };
-            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("PreferenceMenus"));
         }
 
         public bool OnKey(int key)
