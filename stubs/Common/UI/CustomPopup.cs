@@ -1,6 +1,7 @@
 // A small working replacement for the outside library's popup.
 using System;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -23,6 +24,19 @@ namespace com.garvilin.Common.UI
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
                     child.MoveFocus(new TraversalRequest(FocusNavigationDirection.First))));
+            }
+        }
+
+        /// <summary>
+        /// A popup paints nothing behind its content, so a panel without a background gets the
+        /// window's.
+        /// </summary>
+        protected override void OnOpened(EventArgs e)
+        {
+            base.OnOpened(e);
+            if (Child is Panel panel && panel.Background == null)
+            {
+                panel.Background = SystemColors.WindowBrush;
             }
         }
 
