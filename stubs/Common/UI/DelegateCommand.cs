@@ -5,14 +5,30 @@ using System.Windows.Input;
 namespace com.garvilin.Common.UI
 {
     /// <summary>
-    /// A command over two delegates. CanExecuteChanged is raised only by RaiseCanExecuteChanged.
+    /// A command over two delegates. CanExecuteChanged is raised by RaiseCanExecuteChanged, and
+    /// also when WPF suggests a re-query (CommandManager.RequerySuggested, after input and focus
+    /// changes), as WPF's own commands are.
     /// </summary>
     public class DelegateCommand : ICommand
     {
         private readonly Action<object> _execute;
         private readonly Func<object, bool> _canExecute;
 
-        public event EventHandler CanExecuteChanged;
+        private EventHandler _canExecuteChanged;
+
+        public event EventHandler CanExecuteChanged
+        {
+            add
+            {
+                _canExecuteChanged += value;
+                CommandManager.RequerySuggested += value;
+            }
+            remove
+            {
+                _canExecuteChanged -= value;
+                CommandManager.RequerySuggested -= value;
+            }
+        }
 
         /// <summary>
         /// The text shown for the command (toolbar buttons bind to it).
@@ -44,7 +60,7 @@ namespace com.garvilin.Common.UI
 
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            _canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }
