@@ -644,6 +644,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			_wordSource.Words = parts;
 			Modified = true;
 			ChangeProperty("Parts");
+			CurrentPart = _partList.SelectedIndex;
 			UpdateMenu();
 		}
 		public bool CanExecuteUpPart(Object parameter)
@@ -681,6 +682,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			_wordSource.Words = parts;
 			Modified = true;
 			ChangeProperty("Parts");
+			CurrentPart = _partList.SelectedIndex;
 			UpdateMenu();
 		}
 		public bool CanExecuteDownPart(Object parameter)
@@ -900,14 +902,16 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			string unicode = Clipboard.GetText();
 			// Each match needs a Kanji line and a Hira line, each ended by a newline, matching the
 			// format ExecuteCopyWord writes. A trailing line without its own newline is dropped,
-			// and text with no match adds no words.
+			// and text with no match changes nothing.
 			Regex regex = new Regex(@"(?<Kanji>[^\r\n]*)\r?\n(?<Hira>[^\r\n]*)\r?\n");
 			IEnumerable<Word> words = regex.Matches(unicode).Cast<Match>().Select(m => new Word() { Kanji = m.Groups["Kanji"].ToString(), Hira = m.Groups["Hira"].ToString() });
+			if (!words.Any()) { return; }
 			// Pasted words are always added to the part currently shown, after any existing words.
 			AddWords(CurrentPart, new List<Word>(words), true);
 		}
 		public bool CanExecutePasteWord(Object parameter)
 		{
+			if (_partList.SelectedItems.Count == 0) { return false; }
 			if (Clipboard.ContainsText())
 			{
 				return true;
@@ -1020,6 +1024,14 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			EditInfo info = _undoInfo.Top();
 			_undoInfo.Pop();
 
+			// The part list selection is switched to info.Part first, which reloads the word view
+			// through OnPartChanged, and the rows are laid out before the edit is applied.
+			if (CurrentPart != info.Part)
+			{
+				_partList.SelectedIndex = info.Part;
+			}
+			Word.UpdateLayout();
+
 			if (info.Kind == EditKind.EditWordAdd)
 			{
 				DeleteWords(info.Part, info.Words, false);
@@ -1033,21 +1045,6 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 				// Undo passes new and old values swapped, so EditWord writes the old text back;
 				// null for the untouched field leaves it as is.
 				EditWord(info.Part, info.Words[0], info.NewKanji, info.OldKanji, info.NewHira, info.OldHira, false, true);
-			}
-
-			// The edit is applied to info.Part before the part list selection is switched to it;
-			// changing the selection afterwards reloads the word view through OnPartChanged.
-			if (CurrentPart != info.Part)
-			{
-				_partList.SelectedIndex = info.Part;
-			}
-
-			// Once the undo stack is empty the page is treated as unmodified again; edits to the
-			// name, author, language or memo fields push no undo entry, so they are not counted
-			// here.
-			if (!CanExecuteUndo(null))
-			{
-				Modified = false;
 			}
 		}
 		public bool CanExecuteUndo(Object parameter)
@@ -1075,6 +1072,11 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			// being redone.
 			_undoInfo.Repush();
 			EditInfo info = _undoInfo.Top();
+			if (CurrentPart != info.Part)
+			{
+				_partList.SelectedIndex = info.Part;
+			}
+			Word.UpdateLayout();
 			if (info.Kind == EditKind.EditWordAdd)
 			{
 				AddWords(info.Part, info.Words, false);
@@ -1086,10 +1088,6 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			else if (info.Kind == EditKind.EditWordEdit)
 			{
 				EditWord(info.Part, info.Words[0], info.OldKanji, info.NewKanji, info.OldHira, info.NewHira, false, true);
-			}
-			if (CurrentPart != info.Part)
-			{
-				_partList.SelectedIndex = info.Part;
 			}
 		}
 		public bool CanExecuteRedo(Object parameter)

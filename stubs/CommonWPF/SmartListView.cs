@@ -87,6 +87,8 @@ namespace com.garvilin.Common.UI
             Style row = new Style(typeof(ListViewItem));
             row.Setters.Add(new Setter(HorizontalContentAlignmentProperty, HorizontalAlignment.Stretch));
             View = new ListViewEx { View = new GridView(), SelectionMode = SelectionMode.Extended, ItemContainerStyle = row };
+            // Every row gets its container, so a caller can find any row in the view through them.
+            VirtualizingPanel.SetIsVirtualizing(View, false);
             View.PreviewKeyDown += OnListKeyDown;
             View.MouseDoubleClick += OnListDoubleClick;
             View.AddHandler(Keyboard.LostKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnListLostFocus), true);
