@@ -427,15 +427,18 @@ namespace com.garvilin.WeatherTyping.WTEditor.view {
 			if (null == keyLine){
 				keyLine = new InputKeyboardImpl.KeyLine() { KeyTops = new ObservableCollection<InputKeyboardImpl.KeyTop>(), IsStock = false };
 			}
-			keyLine.KeyTops.Add(
-				new InputKeyboardImpl.KeyTop() {
-					KeyCode = WTKeyCode.Empty,
-					Height = 1.0d,
-					Width = 0.0d,
-					Parent = keyLine,
-					IsReorderable = false,
-					IsPlaceHolder = true
-				});
+			// A line brought back by undo or redo still holds its placeholder.
+			if (!keyLine.KeyTops.Any(keyTop => keyTop.IsPlaceHolder)){
+				keyLine.KeyTops.Add(
+					new InputKeyboardImpl.KeyTop() {
+						KeyCode = WTKeyCode.Empty,
+						Height = 1.0d,
+						Width = 0.0d,
+						Parent = keyLine,
+						IsReorderable = false,
+						IsPlaceHolder = true
+					});
+			}
 			// Keys come from the stock and are placed before this line's placeholder, keeping
 			// their list order.
 			foreach (InputKeyboardImpl.KeyTop key in keys){
