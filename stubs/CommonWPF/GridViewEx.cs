@@ -16,8 +16,9 @@ namespace com.garvilin.Common.UI
     public delegate void ReorderEventHandler(IGroup groupFrom, IGroup groupTo, IData dragData, IData dragAfter, IData overBefore);
 
     /// <summary>
-    /// A horizontal list of IData items. A reorderable item can be dragged onto an item of any
-    /// GridViewEx and goes just before it; a drag that starts on a Thumb is left to the Thumb.
+    /// A horizontal list of IData items, wrapping onto more rows where its width is bounded. A
+    /// reorderable item can be dragged onto an item of any GridViewEx and goes just before it; a
+    /// drag that starts on a Thumb is left to the Thumb.
     /// </summary>
     public class GridViewEx : ItemsControl
     {
@@ -38,8 +39,7 @@ namespace com.garvilin.Common.UI
 
         public GridViewEx()
         {
-            FrameworkElementFactory panel = new FrameworkElementFactory(typeof(StackPanel));
-            panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            FrameworkElementFactory panel = new FrameworkElementFactory(typeof(WrapPanel));
             ItemsPanel = new ItemsPanelTemplate(panel);
             // A background makes the whole area, hollow parts of the items too, take the mouse.
             Background = Brushes.Transparent;
