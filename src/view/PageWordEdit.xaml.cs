@@ -605,6 +605,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			_wordSource.Words = words;
 			ChangeProperty("Parts");
 			Modified = true;
+			ClearUndo();
 			UpdateMenu();
 		}
 		public bool CanExecuteDeletePart(Object parameter)
@@ -645,6 +646,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			Modified = true;
 			ChangeProperty("Parts");
 			CurrentPart = _partList.SelectedIndex;
+			ClearUndo();
 			UpdateMenu();
 		}
 		public bool CanExecuteUpPart(Object parameter)
@@ -683,6 +685,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			Modified = true;
 			ChangeProperty("Parts");
 			CurrentPart = _partList.SelectedIndex;
+			ClearUndo();
 			UpdateMenu();
 		}
 		public bool CanExecuteDownPart(Object parameter)
@@ -722,6 +725,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 
 		private void AddWords(int part, IEnumerable<Word> words, bool pushundo)
 		{
+			Word.InitSearch();
 			foreach (Word word in words)
 			{
 				Parts[part].Add(word);
@@ -1025,11 +1029,13 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			_undoInfo.Pop();
 
 			// The part list selection is switched to info.Part first, which reloads the word view
-			// through OnPartChanged, and the rows are laid out before the edit is applied.
+			// through OnPartChanged; the search is cleared as a part change does, so the edited words
+			// are shown, and the rows are laid out before the edit is applied.
 			if (CurrentPart != info.Part)
 			{
 				_partList.SelectedIndex = info.Part;
 			}
+			Word.InitSearch();
 			Word.UpdateLayout();
 
 			if (info.Kind == EditKind.EditWordAdd)
@@ -1076,6 +1082,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			{
 				_partList.SelectedIndex = info.Part;
 			}
+			Word.InitSearch();
 			Word.UpdateLayout();
 			if (info.Kind == EditKind.EditWordAdd)
 			{
