@@ -292,8 +292,8 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
             }
             // When the page closes without saving, the name and author captured at load are
             // restored and the loaded flag is cleared, so the shared source object does not keep
-            // unsaved edits.
-            if (!saved && _orgInputMethod!=null) {
+            // unsaved edits. A page kept open keeps its edits.
+            if (result && !saved && _orgInputMethod!=null) {
                 InputMethodSource.IsLoaded = false;
                 InputMethodSource.Name = _orgInputMethod.Name;
                 InputMethodSource.Author = _orgInputMethod.Author;

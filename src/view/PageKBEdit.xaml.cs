@@ -142,9 +142,9 @@ namespace com.garvilin.WeatherTyping.WTEditor.view {
 			WTEditorConfig.Instance.SizeManager.SplitterUpdate(KBSplitter);
 		}
 		/// <summary>
-		/// Returns false on Cancel or a failed save; No drops the edits. Unless this call saved,
-		/// Name and Author go back to their loaded values and IsLoaded is cleared, even when
-		/// nothing was modified.
+		/// Returns false on Cancel or a failed save; No drops the edits. When the page closes and
+		/// this call did not save, Name and Author go back to their loaded values and IsLoaded is
+		/// cleared, even when nothing was modified.
 		/// </summary>
 		private bool SaveIfModified(bool newfile) {
 			bool ret = true;
@@ -162,7 +162,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view {
 					}
 				}
 			}
-			if (!saved && _orgInputKeyboard != null) {
+			if (ret && !saved && _orgInputKeyboard != null) {
 				InputKeyboard.IsLoaded = false;
 				InputKeyboard.Name = _orgInputKeyboard.Name;
 				InputKeyboard.Author = _orgInputKeyboard.Author;

@@ -254,8 +254,8 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 					result = false;
 				}
 			}
-			// 未保存のデータは捨てる
-			if (!saved && _orgWord != null)
+			// 未保存のデータは捨てる (only when the page closes; Cancel or a failed save keeps it)
+			if (result && !saved && _orgWord != null)
 			{
 				WordSource.Name = _orgWord.Name;
 				WordSource.Author = _orgWord.Author;
