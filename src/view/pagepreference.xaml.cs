@@ -126,9 +126,9 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
         private void OnPreferenceSelected(object sender, SelectionChangedEventArgs e)
         {
             // Shows the row's description, plus the chosen option's description on a new line when
-            // the row is a combo with a selection.
+            // the row is a combo with a selection; none while no row is selected.
             MenuItemBase selected = _preferenceItems.SelectedItem as MenuItemBase;
-            Description = selected.Description;
+            Description = selected != null ? selected.Description : "";
 
             if (selected is MenuItemComboBox && (selected as MenuItemComboBox).Selected != null)
             {
