@@ -472,18 +472,18 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
                 } finally {
                     MainWindow.Instance.HideProgress();
                 }
-                // Undo history and both modified flags are cleared only after the write succeeded;
-                // on an exception the catch returns false and the page stays marked as modified.
-                _keyArray.ClearUndo();
-                SetContentModified(false);
-                UpdateMenu();
-
                 // The old file is deleted before the rename, so the rename target is always free.
                 File old = new File(fileName);
                 if (old.IsExist()) {
                     old.Delete();
                 }
                 fileTmp.Rename(fileName);
+
+                // Undo history and both modified flags are cleared only after the file is replaced;
+                // on an exception the catch returns false and the page stays marked as modified.
+                _keyArray.ClearUndo();
+                SetContentModified(false);
+                UpdateMenu();
                 PageMain.Instance().Update();
 
                 InputMethodSource.Path = fileName;

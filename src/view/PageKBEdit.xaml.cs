@@ -320,14 +320,14 @@ namespace com.garvilin.WeatherTyping.WTEditor.view {
 				// The signer name is set to the author before the file is signed.
 				com.garvilin.Common.Security.KeyManager.Instance.Name = _inputKeyboard.Author;
 				writer.Write(_inputKeyboard, com.garvilin.Common.Security.KeyManager.Instance.SignatureInfo);
-				SetContentModified(false);
-				SetKeyboardModified(false);
-				UpdateMenu();
 				com.garvilin.Common.IO.File f2 = new com.garvilin.Common.IO.File(filename);
 				if (f2.IsExist()) {
 					f2.Delete();
 				}
 				f.Rename(filename);
+				SetContentModified(false);
+				SetKeyboardModified(false);
+				UpdateMenu();
 				// All tabs are refreshed so any lists of keyboards pick up the saved file.
 				PageMain.Instance().Update();
 				InputKeyboard.Path = filename;

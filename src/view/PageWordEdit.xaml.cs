@@ -522,18 +522,17 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 				KeyManager.Instance.Name = _wordSource.Author;
 				writer.Write(_wordSource, KeyManager.Instance.SignatureInfo);
 
-				// Undo history is cleared and Modified reset once the temporary file is written,
-				// before the old file is replaced; if the delete or rename below throws, the page
-				// already reads as saved.
-				ClearUndo();
-				Modified = false;
-
 				File old = new File(path);
 				if (old.IsExist())
 				{
 					old.Delete();
 				}
 				file.Rename(path);
+
+				// Undo history is cleared and Modified reset once the old file is replaced; if the
+				// delete or rename above throws, the page still reads as modified.
+				ClearUndo();
+				Modified = false;
 
 				PageMain.Instance().Update();
 				WordSource.Path = path;
