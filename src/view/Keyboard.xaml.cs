@@ -487,20 +487,20 @@ namespace com.garvilin.WeatherTyping.WTEditor.view {
 		private void OnDeleteKey(object sender, RoutedEventArgs e) {
 			InputKeyboardImpl.KeyTop keyTop = (sender as FrameworkElement).DataContext as InputKeyboardImpl.KeyTop;
 			if (keyTop != null) {
-				InputKeyboardImpl.KeyLine frome = keyTop.Parent as InputKeyboardImpl.KeyLine;
-				if (frome != null) {
+				InputKeyboardImpl.KeyLine groupFrom = keyTop.Parent as InputKeyboardImpl.KeyLine;
+				if (groupFrom != null) {
 					InputKeyboardImpl.KeyTop after = null;
 					// The item after the key in its line becomes the undo target. Because the
 					// placeholder is last, a real key always has a following item.
-					int index = frome.KeyTops.IndexOf(keyTop);
-					if (index < frome.KeyTops.Count() - 1) {
-						after = frome.KeyTops[index + 1];
+					int index = groupFrom.KeyTops.IndexOf(keyTop);
+					if (index < groupFrom.KeyTops.Count() - 1) {
+						after = groupFrom.KeyTops[index + 1];
 					}
-					Reorder(frome, KeyStocks, keyTop, KeyStocks.KeyTops.Last());
+					Reorder(groupFrom, KeyStocks, keyTop, KeyStocks.KeyTops.Last());
 					keyTop.Parent = KeyStocks;
 					// KeyStocks.KeyTops.Last() is the stock placeholder again after the move. Redo
 					// inserts before it.
-					OnReorder(frome, KeyStocks, keyTop, after, KeyStocks.KeyTops.Last());
+					OnReorder(groupFrom, KeyStocks, keyTop, after, KeyStocks.KeyTops.Last());
 					keyTop.Parent = KeyStocks;
 				}
 			}

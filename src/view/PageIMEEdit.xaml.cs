@@ -158,11 +158,11 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 
         private void InitUI()
         {
-            ObservableCollection<SmartListView.ColumnInfo> ci_region = new ObservableCollection<SmartListView.ColumnInfo>()
+            ObservableCollection<SmartListView.ColumnInfo> columns = new ObservableCollection<SmartListView.ColumnInfo>()
             {
                 new SmartListView.ColumnInfo{type = SmartListView.ColumnType.COLUMN_EDIT_STRING, PropertyName = "Name", ContentStyle = Application.Current.FindResource("EditItemStyle") as Style, MaxLength = 50}
             };
-            _langname.Init(ci_region);
+            _langname.Init(columns);
             _langname.InitCallback = InitList;
 
             _keyArray.OnModifyChanged += SetKeyArrayModified;
@@ -490,13 +490,13 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 
                 // Lists weight entries that have no value. The file is already saved by this
                 // point, so the message only informs the user and Save still returns true.
-                List<string> weight0 = new List<string>();
+                List<string> unweighted = new List<string>();
                 foreach (KeyValuePair<string, double?> item in _inputMethodSource.Weight) {
                     if (item.Value == null)
-                        weight0.Add(item.Key);
+                        unweighted.Add(item.Key);
                 }
-                if (weight0.Count() > 0) {
-                    MessageBox.Show(string.Format(ResourceManager.Instance.GetString("ErrorIMWeight"), string.Join(", ", weight0)));
+                if (unweighted.Count() > 0) {
+                    MessageBox.Show(string.Format(ResourceManager.Instance.GetString("ErrorIMWeight"), string.Join(", ", unweighted)));
                 }
 
                 return true;
@@ -534,17 +534,17 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
             // Selected items are copied first because removing them from LanguageNames changes the
             // selection being enumerated. Each index is looked up again after every removal.
             foreach (LanguageName language in items) {
-                int count = LanguageNames.IndexOf(language);
-                LanguageNames.RemoveAt(count);
-                _inputMethodSource.Language.RemoveAt(count);
+                int index = LanguageNames.IndexOf(language);
+                LanguageNames.RemoveAt(index);
+                _inputMethodSource.Language.RemoveAt(index);
             }
             SetContentModified(true);
         }
 
         private void OnEdit(ISmartListItem item, string name, string oldItem, string newItem)
         {
-            int count = LanguageNames.IndexOf(item);
-            _inputMethodSource.Language[count] = newItem;
+            int index = LanguageNames.IndexOf(item);
+            _inputMethodSource.Language[index] = newItem;
             SetContentModified(true);
             UpdateMenu();
         }

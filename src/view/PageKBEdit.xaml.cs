@@ -119,8 +119,8 @@ namespace com.garvilin.WeatherTyping.WTEditor.view {
 			if (InputKeyboard.Path == null) {
 				return false;
 			}
-			PageKBEdit pm = page as PageKBEdit;
-			if (pm != null && pm.InputKeyboard.Path == InputKeyboard.Path) {
+			PageKBEdit other = page as PageKBEdit;
+			if (other != null && other.InputKeyboard.Path == InputKeyboard.Path) {
 				return true;
 			}
 			return false;

@@ -9,7 +9,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view {
 
 	using model = com.garvilin.WeatherTyping.model.input;
 	using rm = com.garvilin.Common.Resource.ResourceManager;
-	using ce = com.garvilin.Common.UI.ClosableTabItem;
+	using com.garvilin.Common.UI;
 	using dc = com.garvilin.Common.UI.DelegateCommand;
 
 	/// <summary>
@@ -119,7 +119,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view {
 			Open(new PageSummary());
 
 			_menu.SelectedItem = Tabs.First();
-			this.AddHandler(ce.CloseEvent, new RoutedEventHandler(OnCloseTab));
+			this.AddHandler(ClosableTabItem.CloseEvent, new RoutedEventHandler(OnCloseTab));
 
 			if (WTEditorConfig.Instance.FileName != null) {
 				model.InputMethodFactory.InputMethods.Where((x) => x.Path == WTEditorConfig.Instance.FileName).Count();

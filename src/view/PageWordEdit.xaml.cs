@@ -593,15 +593,15 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 
 			// Parts are rebuilt into a new collection without the selected ones; this is reached
 			// only while more than one part exists.
-			var words = new ObservableCollection<ObservableCollection<ISmartListItem>>();
-			foreach (ObservableCollection<ISmartListItem> word in _wordSource.Words)
+			var parts = new ObservableCollection<ObservableCollection<ISmartListItem>>();
+			foreach (ObservableCollection<ISmartListItem> part in _wordSource.Words)
 			{
-				if (!_partList.SelectedItems.Contains(word))
+				if (!_partList.SelectedItems.Contains(part))
 				{
-					words.Add(word);
+					parts.Add(part);
 				}
 			}
-			_wordSource.Words = words;
+			_wordSource.Words = parts;
 			ChangeProperty("Parts");
 			Modified = true;
 			ClearUndo();
