@@ -192,15 +192,15 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			};
 
 			// 単語一覧
-			Word.Init(columns);
-			Word.InitCallback += InitList;
-			Word.UpdateCallback += UpdateList;
+			_wordList.Init(columns);
+			_wordList.InitCallback += InitList;
+			_wordList.UpdateCallback += UpdateList;
 
 			// A part is added here, so ExecuteAddPart sets Modified; OnLoaded resets it to false
 			// on first load.
 			ExecuteAddPart(null);
 			CurrentPart = 0;
-			Word.InitSource();
+			_wordList.InitSource();
 		}
 
 		private void InitList(SmartListView view)
@@ -283,11 +283,11 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 		{
 			try
 			{
-				Word.InitSearch();
+				_wordList.InitSearch();
 				WordSourceFactory factory = new WordSourceFactory();
 				factory.CreateWordSource(WordSource.Path, false, WordSource);
 				CurrentPart = 0;
-				Word.InitSource();
+				_wordList.InitSource();
 				if (Parts.Count > 0)
 				{
 					_partList.SelectedIndex = 0;
@@ -724,13 +724,13 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 
 		private void AddWords(int part, IEnumerable<Word> words, bool pushundo)
 		{
-			Word.InitSearch();
+			_wordList.InitSearch();
 			foreach (Word word in words)
 			{
 				Parts[part].Add(word);
 			}
 
-			Word.SelectWithScroll(words);
+			_wordList.SelectWithScroll(words);
 			Modified = true;
 
 			if (pushundo)
@@ -762,7 +762,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			if (!CanExecuteDeleteWord(null)) { return; }
 
 			List<Word> words = new List<Word>();
-			foreach (Object item in Word.SelectedItems)
+			foreach (Object item in _wordList.SelectedItems)
 			{
 				Word word = item as Word;
 				if (word != null)
@@ -775,7 +775,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 		}
 		public bool CanExecuteDeleteWord(Object parameter)
 		{
-			if (Word.SelectedItems.Count == 0) { return false; }
+			if (_wordList.SelectedItems.Count == 0) { return false; }
 			return true;
 		}
 		
@@ -785,14 +785,14 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			// The row after the last deleted word is selected before removal so the selection
 			// stays close to where the deleted words were. Lookup goes through the item
 			// containers, so words must still be present in the view here.
-			var last = Word.View.ItemContainerGenerator.ContainerFromItem(words.Last());
-			int lastindex = Word.View.ItemContainerGenerator.IndexFromContainer(last);
-			if (lastindex < Word.Items.Count() - 1)
+			var last = _wordList.View.ItemContainerGenerator.ContainerFromItem(words.Last());
+			int lastindex = _wordList.View.ItemContainerGenerator.IndexFromContainer(last);
+			if (lastindex < _wordList.Items.Count() - 1)
 			{
 				lastindex++;
-				last = Word.View.ItemContainerGenerator.ContainerFromIndex(lastindex);
-				Word next = Word.View.ItemContainerGenerator.ItemFromContainer(last) as Word;
-				Word.ChangeSelect(next);
+				last = _wordList.View.ItemContainerGenerator.ContainerFromIndex(lastindex);
+				Word next = _wordList.View.ItemContainerGenerator.ItemFromContainer(last) as Word;
+				_wordList.ChangeSelect(next);
 			}
 
 			foreach (Word item in words)
@@ -802,11 +802,11 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 
 			// If the deleted words were at the end, nothing is left selected and the new last row
 			// gets the selection; an empty list gets none.
-			if (Word.SelectedItems.Count == 0 && Word.Items.Count() > 0)
+			if (_wordList.SelectedItems.Count == 0 && _wordList.Items.Count() > 0)
 			{
-				last = Word.View.ItemContainerGenerator.ContainerFromIndex(Word.Items.Count() - 1);
-				Word next = Word.View.ItemContainerGenerator.ItemFromContainer(last) as Word;
-				Word.ChangeSelect(next);
+				last = _wordList.View.ItemContainerGenerator.ContainerFromIndex(_wordList.Items.Count() - 1);
+				Word next = _wordList.View.ItemContainerGenerator.ItemFromContainer(last) as Word;
+				_wordList.ChangeSelect(next);
 			}
 
 			Modified = true;
@@ -841,18 +841,18 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 		private void ExecuteCopyWord(Object parameter)
 		{
 			if (!CanExecuteCopyWord(null)) { return; }
-			if (Word.SelectedItems.Count > 0)
+			if (_wordList.SelectedItems.Count > 0)
 			{
 				// Each word becomes two lines, written form then reading, each followed by a
 				// newline so the paste regex can read them back.
 				Clipboard.SetText(
-					string.Join(String.Empty, Word.SelectedItems.Cast<Word>().Select(word => word.Kanji + Environment.NewLine + word.Hira + Environment.NewLine))
+					string.Join(String.Empty, _wordList.SelectedItems.Cast<Word>().Select(word => word.Kanji + Environment.NewLine + word.Hira + Environment.NewLine))
 					, TextDataFormat.UnicodeText);
 			}
 		}
 		public bool CanExecuteCopyWord(Object parameter)
 		{
-			if (Word.SelectedItems.Count == 0) { return false; }
+			if (_wordList.SelectedItems.Count == 0) { return false; }
 			return true;
 		}
 
@@ -879,7 +879,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 		}
 		public bool CanExecuteCutWord(Object parameter)
 		{
-			if (Word.SelectedItems.Count == 0) { return false; }
+			if (_wordList.SelectedItems.Count == 0) { return false; }
 			return true;
 		}
 
@@ -924,9 +924,9 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 
 		private void OnPartChanged(object sender, SelectionChangedEventArgs e)
 		{
-			Word.InitSearch();
+			_wordList.InitSearch();
 			CurrentPart = _partList.SelectedIndex;
-			Word.InitSource();
+			_wordList.InitSource();
 			UpdateMenu();
 		}
 
@@ -957,7 +957,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 		}
 		private void ExecuteEditWord(Object parameter)
 		{
-			Word.EditCurrent();
+			_wordList.EditCurrent();
 		}
 		/// <summary>
 		/// Called back by the list after an inline edit has already changed the word; EditWord is
@@ -986,7 +986,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 				if (newKanji != null) { word.Kanji = newKanji; }
 				if (newHira != null)  { word.Hira  = newHira; }
 			}
-			Word.SelectWithScroll(new List<Word>() { word });
+			_wordList.SelectWithScroll(new List<Word>() { word });
 
 			Modified = true;
 
@@ -1034,8 +1034,8 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			{
 				_partList.SelectedIndex = info.Part;
 			}
-			Word.InitSearch();
-			Word.UpdateLayout();
+			_wordList.InitSearch();
+			_wordList.UpdateLayout();
 
 			if (info.Kind == EditKind.EditWordAdd)
 			{
@@ -1081,8 +1081,8 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			{
 				_partList.SelectedIndex = info.Part;
 			}
-			Word.InitSearch();
-			Word.UpdateLayout();
+			_wordList.InitSearch();
+			_wordList.UpdateLayout();
 			if (info.Kind == EditKind.EditWordAdd)
 			{
 				AddWords(info.Part, info.Words, false);
