@@ -633,7 +633,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
             if (view != null) {
                 // Only keyboards the input filter supports stay visible. First throws if none of
                 // them is supported.
-                view.Filter = (x) => { return _inputMethodSource.InputFilter.SupportedKeyboard.Count(y => (object)(InputKeyboardImpl)x == (object)InputKeyboardFactory.Find(y.Author, y.Name, y.Version)) == 1; };
+                view.Filter = (x) => { return _inputMethodSource.InputFilter.SupportedKeyboard.Count(y => (object)x == (object)InputKeyboardFactory.Find(y.Author, y.Name, y.Version)) == 1; };
             }
             _keyboard.SelectedItem = Keyboards.First(x => _inputMethodSource.InputFilter.SupportedKeyboard.Count(y => (object)x == (object)InputKeyboardFactory.Find(y.Author, y.Name, y.Version)) == 1);
         }

@@ -60,7 +60,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
             // The stored language is matched against the localized display names. The row is
             // preselected only on exactly one match; otherwise nothing is selected and the combo
             // text stays empty.
-            IEnumerable<MenuItemComboBox.Item> item = comboItems.Cast<MenuItemComboBox.Item>().Where(x => x.Name == WTEditorConfig.Instance.Language);
+            IEnumerable<MenuItemComboBox.Item> item = comboItems.Where(x => x.Name == WTEditorConfig.Instance.Language);
             if (item.Count() == 1)
             {
                 selectedItem = item.First();

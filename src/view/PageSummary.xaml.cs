@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -125,10 +124,8 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
                     // Only Yes deletes. Any other answer leaves the files untouched.
                     if (result == MessageBoxResult.Yes)
                     {
-                        List<WordSource> words = new List<WordSource>();
                         foreach (WordSource source in _wordList.SelectedItems)
                         {
-                            words.Add(source);
                             // Files are deleted one at a time. If one fails, the loop stops and
                             // files already deleted stay deleted. The list is not reloaded, and
                             // the error is logged and reported.
@@ -263,10 +260,8 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
                 {
                     if (result == MessageBoxResult.Yes)
                     {
-                        List<InputMethod> inputMethods = new List<InputMethod>();
                         foreach (InputMethod source in _inputMethodList.SelectedItems)
                         {
-                            inputMethods.Add(source);
                             // Same order as the word delete: a failure stops the loop, already
                             // deleted files stay gone, and no reload happens.
                             new File(source.Path).Delete();
@@ -393,10 +388,8 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
                 {
                     if (result == MessageBoxResult.Yes)
                     {
-                        List<InputKeyboardImpl> inputKeyboards = new List<InputKeyboardImpl>();
                         foreach (InputKeyboardImpl source in _inputKeyboardList.SelectedItems)
                         {
-                            inputKeyboards.Add(source);
                             // A failure here skips the reload, so entries whose files were already
                             // deleted stay listed until the next Update.
                             new File(source.Path).Delete();

@@ -738,7 +738,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 				// The undo entry records CurrentPart, not the part argument; these agree only
 				// while the edited part is the one shown.
 				_undoInfo.Push(new EditInfo { Part = CurrentPart, Kind = EditKind.EditWordAdd,
-					Words = words.Cast<Word>().ToList() });
+					Words = words.ToList() });
 			}
 			UpdateMenu();
 		}
@@ -817,7 +817,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 				{
 					Part = CurrentPart,
 					Kind = EditKind.EditWordDelete,
-					Words = words.Cast<Word>().ToList()
+					Words = words.ToList()
 				});
 			}
 
@@ -907,7 +907,7 @@ namespace com.garvilin.WeatherTyping.WTEditor.view
 			// format ExecuteCopyWord writes. A trailing line without its own newline is dropped,
 			// and text with no match changes nothing.
 			Regex regex = new Regex(@"(?<Kanji>[^\r\n]*)\r?\n(?<Hira>[^\r\n]*)\r?\n");
-			IEnumerable<Word> words = regex.Matches(unicode).Cast<Match>().Select(m => new Word() { Kanji = m.Groups["Kanji"].ToString(), Hira = m.Groups["Hira"].ToString() });
+			IEnumerable<Word> words = regex.Matches(unicode).Select(m => new Word() { Kanji = m.Groups["Kanji"].ToString(), Hira = m.Groups["Hira"].ToString() });
 			if (!words.Any()) { return; }
 			// Pasted words are always added to the part currently shown, after any existing words.
 			AddWords(CurrentPart, new List<Word>(words), true);
